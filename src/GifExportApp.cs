@@ -93,9 +93,16 @@ public class GifExportApp : Application {
     }
     static List<float> HackyGetFrameTimes(Stream imageStreamSource) {
         List<float> delays = new List<float>();
-        imageStreamSource.Seek(0, SeekOrigin.Begin);
+        imageStreamSource.Seek(10, SeekOrigin.Begin);
 
-        for (int i = 0; i < 785; ++i) {
+        // Skips the rest of the 13-byte header and, where its flags byte at offset 10 has bit 0x80
+        // set, the global colour table of 2^((flags & 7) + 1) colours of 3 bytes each.
+        int flags = imageStreamSource.ReadByte();
+        int skip = 2;
+        if ((flags & 0x80) != 0) {
+            skip += 3 * (1 << ((flags & 7) + 1));
+        }
+        for (int i = 0; i < skip; ++i) {
             imageStreamSource.ReadByte();
         }
 
@@ -110,12 +117,13 @@ public class GifExportApp : Application {
         while (anim) {
             if (b == 0x21) {
                 b = imageStreamSource.ReadByte();
-                // 0xF9 marks a graphic control extension; the third byte read is the delay's low
-                // byte in hundredths of a second, e.g. 50 gives 0.5.
+                // 0xF9 marks a graphic control extension; the third and fourth bytes read are the
+                // delay, low byte first, in hundredths of a second, e.g. 50 gives 0.5.
                 if (b == 0xF9) {
                     b = imageStreamSource.ReadByte();
                     b = imageStreamSource.ReadByte();
                     b = imageStreamSource.ReadByte();
+                    b |= imageStreamSource.ReadByte() << 8;
                     delays.Add(b / 100.0f);
                 }
             } else if (b == 0x2C) {
