@@ -78,7 +78,7 @@ public class GifExportApp : Application {
         }
 
         FileStream timesstream = new FileStream(filename + "//" + filename + "_timing.lua", FileMode.Create);
-        // Rereads the stream the decoder was built on, so the helper seeks back to the start.
+        // Rereads the stream the decoder was built on, so the helper seeks back into its header.
         List<float> frameDelayTimesInSec = HackyGetFrameTimes(imageStreamSource);
 
         StreamWriter streamWriter = new StreamWriter(timesstream);
@@ -109,7 +109,7 @@ public class GifExportApp : Application {
         // finde block
         int b = imageStreamSource.ReadByte();
         // In GIF, 0x21 starts an extension block and 0x2C starts an image descriptor.
-        while (b != 0x21 && b != 0x2C) {
+        while (b != 0x21 && b != 0x2C && b != -1) {
             b = imageStreamSource.ReadByte();
         }
 
@@ -118,13 +118,19 @@ public class GifExportApp : Application {
             if (b == 0x21) {
                 b = imageStreamSource.ReadByte();
                 // 0xF9 marks a graphic control extension; the third and fourth bytes read are the
-                // delay, low byte first, in hundredths of a second, e.g. 50 gives 0.5.
+                // delay, low byte first, in hundredths of a second, e.g. 50 gives 0.5. The fifth is
+                // its transparent colour index.
                 if (b == 0xF9) {
                     b = imageStreamSource.ReadByte();
                     b = imageStreamSource.ReadByte();
                     b = imageStreamSource.ReadByte();
                     b |= imageStreamSource.ReadByte() << 8;
                     delays.Add(b / 100.0f);
+                    imageStreamSource.ReadByte();
+                }
+                // Skips the extension's data sub-blocks, each led by its length, up to the empty one.
+                for (int n = imageStreamSource.ReadByte(); n > 0; n = imageStreamSource.ReadByte()) {
+                    imageStreamSource.Seek(n, SeekOrigin.Current);
                 }
             } else if (b == 0x2C) {
                 b = imageStreamSource.ReadByte();
@@ -132,6 +138,20 @@ public class GifExportApp : Application {
                 b = imageStreamSource.ReadByte();
                 b = imageStreamSource.ReadByte();
                 b = imageStreamSource.ReadByte();
+                // The descriptor's last bytes: the rest of the size, then flags that announce a
+                // local colour table the way the header's announce the global one. The LZW code
+                // size and the image data sub-blocks follow.
+                b = imageStreamSource.ReadByte();
+                b = imageStreamSource.ReadByte();
+                b = imageStreamSource.ReadByte();
+                b = imageStreamSource.ReadByte();
+                if ((b & 0x80) != 0) {
+                    imageStreamSource.Seek(3 * (1 << ((b & 7) + 1)), SeekOrigin.Current);
+                }
+                imageStreamSource.ReadByte();
+                for (int n = imageStreamSource.ReadByte(); n > 0; n = imageStreamSource.ReadByte()) {
+                    imageStreamSource.Seek(n, SeekOrigin.Current);
+                }
             } else if (b == -1) {
                 anim = false;
             }
