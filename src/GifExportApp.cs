@@ -74,6 +74,7 @@ public class GifExportApp : Application {
             BmpBitmapEncoder encoder = new BmpBitmapEncoder();
             encoder.Frames.Add(BitmapFrame.Create(newFormatedBitmapSource));
             encoder.Save(stream);
+            stream.Close();
 
         }
 
@@ -89,6 +90,7 @@ public class GifExportApp : Application {
             streamWriter.WriteLine("g_Frame_" + j.ToString() + " = " + "g_Scale * " + frameDelayTimesInSec[j].ToString(CultureInfo.InvariantCulture));
         }
         streamWriter.Close();
+        imageStreamSource.Close();
 
     }
     static List<float> HackyGetFrameTimes(Stream imageStreamSource) {
