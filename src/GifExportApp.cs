@@ -12,10 +12,9 @@ public class GifExportApp : Application {
         string[] inputfiles = Directory.GetFiles(Directory.GetCurrentDirectory());
 
         foreach (string inputfilename in inputfiles) {
-            string file = inputfilename;
             // Lowercasing makes the ".gif" match case-insensitive, and the lowercased name is also
             // what gets opened and used for output names.
-            file = file.ToLower();
+            string file = inputfilename.ToLower();
 
             if (file.EndsWith(".gif")) {
                 // Keeps only the part after the last backslash, so the file is opened relative to
