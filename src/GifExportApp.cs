@@ -5,7 +5,6 @@ using System.Windows.Media;
 using System.Windows.Media.Imaging;
 using System.Collections.Generic;
 using System.Globalization;
-using System.Runtime.InteropServices;
 
 public class GifExportApp : Application {
     public static void RunDecoder () {
