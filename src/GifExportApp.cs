@@ -106,7 +106,7 @@ public class GifExportApp : Application {
             imageStreamSource.ReadByte();
         }
 
-        // finde block
+        // Finds the first block.
         int b = imageStreamSource.ReadByte();
         // In GIF, 0x21 starts an extension block and 0x2C starts an image descriptor.
         while (b != 0x21 && b != 0x2C && b != -1) {
