@@ -98,10 +98,7 @@ public class GifExportApp : Application {
         // Skips the rest of the 13-byte header and, where its flags byte at offset 10 has bit 0x80
         // set, the global colour table of 2^((flags & 7) + 1) colours of 3 bytes each.
         int flags = imageStreamSource.ReadByte();
-        int skip = 2;
-        if ((flags & 0x80) != 0) {
-            skip += 3 * (1 << ((flags & 7) + 1));
-        }
+        int skip = 2 + ColourTableSize(flags);
         for (int i = 0; i < skip; ++i) {
             imageStreamSource.ReadByte();
         }
@@ -128,10 +125,8 @@ public class GifExportApp : Application {
                     delays.Add(b / 100.0f);
                     imageStreamSource.ReadByte();
                 }
-                // Skips the extension's data sub-blocks, each led by its length, up to the empty one.
-                for (int n = imageStreamSource.ReadByte(); n > 0; n = imageStreamSource.ReadByte()) {
-                    imageStreamSource.Seek(n, SeekOrigin.Current);
-                }
+                // Skips the extension's data sub-blocks.
+                SkipSubBlocks(imageStreamSource);
             } else if (b == 0x2C) {
                 b = imageStreamSource.ReadByte();
                 b = imageStreamSource.ReadByte();
@@ -145,13 +140,9 @@ public class GifExportApp : Application {
                 b = imageStreamSource.ReadByte();
                 b = imageStreamSource.ReadByte();
                 b = imageStreamSource.ReadByte();
-                if ((b & 0x80) != 0) {
-                    imageStreamSource.Seek(3 * (1 << ((b & 7) + 1)), SeekOrigin.Current);
-                }
+                imageStreamSource.Seek(ColourTableSize(b), SeekOrigin.Current);
                 imageStreamSource.ReadByte();
-                for (int n = imageStreamSource.ReadByte(); n > 0; n = imageStreamSource.ReadByte()) {
-                    imageStreamSource.Seek(n, SeekOrigin.Current);
-                }
+                SkipSubBlocks(imageStreamSource);
             } else if (b == -1) {
                 anim = false;
             }
@@ -159,5 +150,15 @@ public class GifExportApp : Application {
         }
 
         return delays;
+    }
+    // A colour table's size in bytes from the flags that announce it: none unless bit 0x80 is set.
+    static int ColourTableSize(int flags) {
+        return (flags & 0x80) != 0 ? 3 * (1 << ((flags & 7) + 1)) : 0;
+    }
+    // Skips data sub-blocks, each led by its length, up to the empty one.
+    static void SkipSubBlocks(Stream imageStreamSource) {
+        for (int n = imageStreamSource.ReadByte(); n > 0; n = imageStreamSource.ReadByte()) {
+            imageStreamSource.Seek(n, SeekOrigin.Current);
+        }
     }
 }
